@@ -1,0 +1,45 @@
+namespace MELVALOR.Net.Command
+{
+    /// <summary>
+    /// IFtpClientコマンド「SITE」の実装
+    /// </summary>
+    internal class SiteCommand : FtpCommand
+    {
+        private readonly string argument;
+
+        public SiteCommand(string argument)
+        {
+            this.argument = argument;
+        }
+
+        #region IFTPCommand メンバ
+
+        protected override bool Execute()
+        {
+            string command;
+            // The argument is appended unchanged, so it must already hold the site command and its
+            // parameters.
+            command = "SITE " + argument;
+
+            SendCommand(command);
+
+            // 200 and 250 both count as success; any other code is stored as an error.
+            switch (connection.Code)
+            {
+                case (FtpReply)200:
+                case (FtpReply)250:
+                    return true;
+                case (FtpReply)10001:
+                    lastError = new CommandError(connection, command,
+                        "サーバーからのレスポンスがありませんでした。\r\n"
+                        + "通信はタイムアウトしました。");
+                    return false;
+                default:
+                    lastError = new CommandError(connection, command);
+                    return false;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,40 @@
+namespace MELVALOR.Net.Command
+{
+	internal class SystemTypeCommand : FtpCommand
+	{
+		private string systemType;
+
+		public string SystemType { get { return systemType; } }
+
+		public SystemTypeCommand()
+		{
+		}
+
+		protected override bool ReadSystemType()
+		{
+			string command = "SYST";
+
+			Execute(command);
+
+			//応答は以下の通り。
+
+			//215 システム名 システム名は、IANA のアサインド・ナンバーズで名前が定められているシステムの1つ ("type L8" が妥当な回答であることに注意)
+
+			if (connection.Code != ReplyCode.SystemName)
+			{
+				if (connection.Code == ReplyCode.Timeout)
+				{
+					lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+					return false;
+				}
+				lastError = new Net.CommandError(connection, command);
+				return false;
+			}
+
+			// Only a 215 reply gets here; its text is trimmed and kept as the system type.
+			systemType = connection.GetMessage(215).Trim();
+
+			return true;
+		}
+	}
+}

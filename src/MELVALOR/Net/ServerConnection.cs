@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Net.Sockets;
+using System.Threading;
+using System.Net;
+using System.IO;
+using System.Runtime.CompilerServices;
+using MELVALOR.Net.Command;
+
+namespace MELVALOR.Net
+{
+    /// <summary>
+    /// サーバーとの制御コネクション。
+    /// </summary>
+    internal partial class ServerConnection
+    {
+        private partial class ServerSocket : TcpClient
+        {
+        }
+
+        MessageReceiveHandler receivedHandler;
+        /// <summary>
+        /// サーバーからメッセージを受信したときに発生します。
+        /// </summary>
+        /// <remarks>受信コマンドの処理を行います。</remarks>
+        internal event MessageReceiveHandler Received
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                // Synchronized accessors keep concurrent subscribe and unsubscribe calls from
+                // losing a handler.
+                receivedHandler = (MessageReceiveHandler)Delegate.Combine(receivedHandler, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                receivedHandler = (MessageReceiveHandler)Delegate.Remove(receivedHandler, value);
+            }
+        }
+
+        /// <summary>受信イベントを発生させます。</summary>
+        /// <param name="e"></param>
+        private void RaiseReceived(MessageArgs e)
+        {
+            if (receivedHandler != null)
+                receivedHandler(this, e);
+        }
+
+        MessageSendHandler sentHandler;
+
+        internal event MessageSendHandler Sent
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                sentHandler = (MessageSendHandler)Delegate.Combine(sentHandler, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                sentHandler = (MessageSendHandler)Delegate.Remove(sentHandler, value);
+            }
+        }
+
+        void RaiseSent(MessageArgs e)
+        {
+            if (sentHandler != null)
+                sentHandler(this, e);
+        }
+
+        EventHandler timedOutHandler;
+        public event System.EventHandler TimedOut
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                timedOutHandler = (EventHandler)Delegate.Combine(timedOutHandler, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                timedOutHandler = (EventHandler)Delegate.Remove(timedOutHandler, value);
+            }
+        }
+
+        private void RaiseTimedOut(System.EventArgs e)
+        {
+            if (timedOutHandler != null)
+                timedOutHandler(this, e);
+        }
+        string host;
+        int port;
+        int timeoutSeconds;
+        Stream stream;
+        ServerSocket socket;
+
+        public int TimeoutSeconds
+        {
+            get { return timeoutSeconds; }
+            // Applies the value to an already open socket right away; otherwise it takes effect at
+            // the next connect.
+            set
+            {
+                timeoutSeconds = value;
+                if (socket != null)
+                {
+                    socket.ReceiveTimeout = timeoutSeconds * 1000;
+                    socket.SendTimeout = timeoutSeconds * 1000;
+                }
+            }
+        }
+
+        CommandQueue queue;
+        Thread thread;
+        MessageLog log;
+        int pollInterval;
+        readonly Object queueLock;
+        readonly Object completionLock;
+
+        /// <summary>
+        /// コネクションクラスのコンストラクタ
+        /// </summary>
+        /// <param name="host">接続先ホスト</param>
+        /// <param name="port">接続先ポート</param>
+        /// <param name="log"></param>
+        /// <param name="reporter"></param>
+        /// <param name="options"></param>
+        public ServerConnection(string host, int port, MessageLog log, Reporter reporter, SessionOptions options)
+        {
+            this.host = host;
+            this.port = port;
+            queue = new CommandQueue();
+            this.log = log;
+            queueLock = new Object();
+            completionLock = new Object();
+            this.reporter = reporter;
+            this.options = options;
+        }
+
+        System.Text.Encoding encoding;
+
+        /// <summary>
+        /// サーバーに接続します。
+        /// </summary>
+        public string Connect() { return ConnectCore(false, null); }
+
+        /// <summary>
+        /// 認証情報を用いてサーバーに接続します。
+        /// </summary>
+        public string ConnectWithLogon(ServerLogon logon)
+        {
+            return ConnectCore(true, logon);
+        }
+
+        string ConnectCore(bool withLogon, ServerLogon logon)
+        {
+            socket = new ServerSocket();
+            try
+            {
+                // A socket failure here is rethrown as ServerConnectException, so callers see a
+                // single exception type.
+                socket.Connect(host, port);
+            }
+            catch (SocketException)
+            {
+                throw new ServerConnectException();
+            }
+
+            // With logon, the stream is not taken from the socket here, so it stays as it was
+            // before.
+            if (!withLogon)
+            {
+                stream = socket.GetStream();
+            }
+
+            socket.ReceiveTimeout = timeoutSeconds * 1000;
+            socket.SendTimeout = timeoutSeconds * 1000;
+            // The receive thread must be running before the greeting is queued, or Send would wait
+            // forever.
+            thread = new Thread(new ThreadStart(ReceiveLoop));
+            thread.IsBackground = true;
+            thread.Name = "MELVALOR コネクションスレッド";
+            thread.Start();
+
+            GreetingCommand cmd = new GreetingCommand();
+            // Only enqueues the greeting; IsAborted is read right afterwards without waiting for
+            // the command to finish.
+            Send(cmd);
+            if (cmd.IsAborted)
+                throw new ServerConnectException();
+
+            return cmd.GreetingText;
+        }
+
+        /// <summary>
+        /// ソケットを終了します。
+        /// </summary>
+        public void Disconnect()
+        {
+            if (socket != null)
+            {
+                socket.Close();
+                socket = null;
+            }
+        }
+
+        /// <summary>
+        /// コマンドを送信キューに追加します。
+        /// </summary>
+        /// <param name="e"></param>
+        public void Send(FtpCommand e)
+        {
+            // Pulses while holding the lock so the receive loop wakes only after the command is
+            // visible in the queue.
+            Monitor.Enter(queueLock);
+            queue.Enqueue(e);
+            Monitor.PulseAll(queueLock);
+            Monitor.Exit(queueLock);
+
+            // The Sent event fires once the command is queued, not when it reaches the server.
+            RaiseSent(e);
+        }
+
+        FtpCommand currentCommand;
+
+        public bool UsesTls { get { return false; } }
+
+        public ProxyKind Proxy { get { return default(ProxyKind); } }
+
+        public System.Net.IPEndPoint LocalEndPoint
+        {
+            get
+            {
+                return (System.Net.IPEndPoint)socket.GetSocket().LocalEndPoint;
+            }
+        }
+
+        public System.Net.IPEndPoint RemoteEndPoint
+        {
+            get
+            {
+                return (System.Net.IPEndPoint)socket.GetSocket().RemoteEndPoint;
+            }
+        }
+
+        public System.Text.Encoding TextEncoding
+        {
+            get { return encoding; }
+            set { encoding = value; }
+        }
+
+        /// <summary>
+        /// 実行中のコマンドを中止します。
+        /// </summary>
+        public void Cancel()
+        {
+            // Only the running command is aborted; commands still in the queue are kept.
+            if (currentCommand != null)
+                currentCommand.Abort();
+        }
+
+        Reporter reporter;
+        SessionOptions options;
+
+        private void ReceiveLoop()
+        {
+            while (true)
+            {
+                Monitor.Enter(queueLock);
+                // 受信待ち状態に入る
+                while (queue.Count == 0)
+                {
+                    // Waits pollInterval seconds per round and raises TimedOut after each empty
+                    // round; with a poll interval of 0 this spins without pausing.
+                    if (!Monitor.Wait(queueLock, new System.TimeSpan(0, 0, 0, pollInterval)))
+                    {
+                        RaiseTimedOut(EventArgs.Empty);
+                    }
+                }
+                // The lock is released before dequeuing, so Dequeue runs outside queueLock.
+                Monitor.Exit(queueLock);
+
+                // The handlers are attached only for the length of one Run, so events from
+                // finished commands are not forwarded.
+                currentCommand = queue.Dequeue();
+                currentCommand.Sent += new MessageSendHandler(OnSent);
+                currentCommand.Received += new MessageReceiveHandler(OnReceived);
+
+                // メッセージ送受信
+                currentCommand.Run(stream, encoding, options, timeoutSeconds);
+
+                currentCommand.Sent -= new MessageSendHandler(OnSent);
+                currentCommand.Received -= new MessageReceiveHandler(OnReceived);
+
+                // 完了を通知
+                Monitor.Enter(completionLock);
+                Monitor.PulseAll(completionLock);
+                Monitor.Exit(completionLock);
+
+                // A busy command ends the loop and the thread, leaving currentCommand set.
+                if (currentCommand.IsBusy)
+                    break;
+
+                currentCommand = null;
+            }
+        }
+
+        /// <summary>
+        /// The value is used as seconds in ReceiveLoop, even though the name suggests milliseconds.
+        /// </summary>
+        public int PollMillis { get { return pollInterval; } set { pollInterval = value; } }
+    }
+}
