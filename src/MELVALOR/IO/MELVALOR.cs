@@ -259,10 +259,12 @@ namespace MELVALOR.Net.Command {
         private bool isErrorOrAbort;
         protected CommandError lastError;
         protected ServerResponse connection;
-        private Encoding encoding;
+        protected Encoding encoding;
         protected SessionOptions session;
 
-        protected abstract bool Execute();
+        protected virtual bool Execute() {
+            return true;
+        }
 
         protected void OnMessage(MessageArgs e) {
             this.Messages.Enqueue(new MessageQueue.QueuedMessage(
@@ -392,14 +394,6 @@ namespace MELVALOR.Net.Command {
         public CompositeCommand(params FtpCommand[] commands) {
             this.commands = new ArrayList(commands);
         }
-        public override void ExecuteAll() {
-            // Children run before base.ExecuteAll, so a subclass's Execute can rely on their
-            // results.
-            foreach(FtpCommand command in this.commands) {
-                command.ExecuteAll();
-            }
-            base.ExecuteAll();
-        }
         protected void AddCommand(FtpCommand command) {
             this.commands.Add(command);
         }
@@ -495,7 +489,7 @@ namespace MELVALOR.Net.Command {
         public DataCommand(ConnectionParameters settings) {
             this.settings = settings;
         }
-        protected void OnDataReceived(object sender, DataEventArgs e) {
+        protected void OnProgress(object sender, DataEventArgs e) {
             this.RaiseDataReceived(e);
         }
         protected void OnDataSent(object sender, DataEventArgs e) {
@@ -535,7 +529,7 @@ namespace MELVALOR.Net.Command {
                         // On the first 550 the walk restarts once from "/" and follows the route
                         // from root; isAbsolute stops a second restart, so a later failure returns
                         // false.
-                        if(this.connection.Code == ReplyCode.FileNotFound && isAbsolute != false) {	//pathが絶対パスを指定していて、CWDに失敗したら
+                        if(this.connection.Code == FtpReply.FileNotFound && isAbsolute != false) {	//pathが絶対パスを指定していて、CWDに失敗したら
                             isAbsolute = false;
                             queue = new Queue();
 
@@ -585,13 +579,13 @@ namespace MELVALOR.Net.Command {
             }
             this.SendCommand(strCWD);
             switch(this.connection.Code) {	//レスポンスコードによって
-                case ReplyCode.Complete:	//処理完了
+                case FtpReply.Complete:	//処理完了
                     return true;
-                case ReplyCode.ArgumentSyntaxError:	//パラメータが構文エラー、サーバーが存在しないディレクトリを受け取った時の処理
-                case ReplyCode.FileNotFound:
+                case FtpReply.ArgumentSyntaxError:	//パラメータが構文エラー、サーバーが存在しないディレクトリを受け取った時の処理
+                case FtpReply.FileNotFound:
                     this.lastError = new CommandError(this.connection, strCWD, "存在しないディレクトリを参照しようとしました。\r\n" + this.target.DirectoryPath);
                     return false;
-                case ReplyCode.NoResponse:
+                case FtpReply.NoResponse:
                     this.lastError = new CommandError(this.connection, strCWD, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:	//その他エラーへ
@@ -704,6 +698,14 @@ namespace MELVALOR.Net.Command {
             this.cache = cache;
             this.maxAge = maxAge;
         }
+        /// <summary>
+        /// 取得したタイムスタンプ
+        /// </summary>
+        public DateTime ModifiedTime {
+            get {
+                return this.modifiedTime;
+            }
+        }
     }
 }
 
@@ -754,14 +756,14 @@ namespace MELVALOR.Net.Command {
             }
             this.SendCommand(dirCommand);
             switch(this.connection.Code) {	//レスポンスコードによって
-                case ReplyCode.ActionCompleted:
-                case ReplyCode.Complete:	//処理完了
+                case FtpReply.ActionCompleted:
+                case FtpReply.Complete:	//処理完了
                     return true;
-                case ReplyCode.FileNotFound:
+                case FtpReply.FileNotFound:
                     string error1 = "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + this.target.TargetPath + " は存在しないか、アクセスできない状態です。";
                     this.lastError = new CommandError(this.connection, dirCommand, error1);
                     return false;
-                case ReplyCode.NoResponse:
+                case FtpReply.NoResponse:
                     this.lastError = new CommandError(this.connection, dirCommand, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default://その他エラーへ
@@ -1080,7 +1082,6 @@ namespace MELVALOR.Net.Command {
             if(!base.Execute()) {
                 return false;
             }
-            // The command text is reported and cached as the listing in place of server output.
             this.reporter.Report(this.GetCommandText());
             this.cache.AddListing(this.GetCommandText(), this.path);
             this.listing = this.cache.GetListing(this.path);
@@ -1101,7 +1102,7 @@ namespace MELVALOR.Net.Command {
     /// </summary>
     internal partial class DirectoryListCommand : CacheAwareCommand {
         public DirectoryListCommand(DataCommand dataCommand, FtpPath path, DirectoryListingCache cache, Reporter reporter) : base(path, cache, reporter) {
-            this.listCommand = new DataListCommand(dataCommand, path);
+            this.listCommand = new ListCommand(dataCommand, path);
             // The data command comes before the list command because children run in the order
             // added.
             this.AddCommand(dataCommand);
@@ -1183,7 +1184,7 @@ namespace MELVALOR.Net.Command {
             }
             this.SendCommand(tmp);
             switch(this.connection.Code) {	//レスポンスコードによって
-                case ReplyCode.FileState:
+                case FtpReply.FileState:
                     // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700"; a form with
                     // fractional seconds does not match, and ParseExact throws.
                     string result = this.connection.GetLineText(213).Trim();
@@ -1192,7 +1193,7 @@ namespace MELVALOR.Net.Command {
                     // Only a successful reply is cached; errors are asked again on every call.
                     this.cache.SetPathTime(this.path, this.modifiedTime);	//TimeStampを保存
                     return true;
-                case ReplyCode.NoResponse:
+                case FtpReply.NoResponse:
                     this.lastError = new CommandError(this.connection, tmp, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:	//レスポンスがない、エラー

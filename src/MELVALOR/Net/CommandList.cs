@@ -7,7 +7,7 @@ namespace MELVALOR.Net
     /// </summary>
     public class CommandList
     {
-        private FtpClient client;
+        private FtpSession client;
 
         private string[] commands;
         private string[] siteCommands;
@@ -92,7 +92,7 @@ namespace MELVALOR.Net
         /// CommandListクラスのインスタンスを初期化します。
         /// </summary>
         /// <param name="client">所有者のクラス</param>
-        internal CommandList(FtpClient client)
+        internal CommandList(FtpSession client)
         {
             this.commands = null;
             this.client = client;

@@ -7,6 +7,7 @@ using System.Net;
 using System.IO;
 using System.Runtime.CompilerServices;
 using MELVALOR.Net.Command;
+using MELVALOR.Log;
 
 namespace MELVALOR.Net
 {
@@ -17,6 +18,10 @@ namespace MELVALOR.Net
     {
         private partial class ServerSocket : TcpClient
         {
+            public Socket GetSocket()
+            {
+                return Client;
+            }
         }
 
         MessageReceiveHandler receivedHandler;
@@ -68,6 +73,22 @@ namespace MELVALOR.Net
         {
             if (sentHandler != null)
                 sentHandler(this, e);
+        }
+
+        /// <summary>コマンドが送信したメッセージをログに書き、送信イベントを発生させます。</summary>
+        void OnSent(object sender, MessageArgs e)
+        {
+            if (log != null)
+                log.Write(e);
+            RaiseSent(e);
+        }
+
+        /// <summary>コマンドが受信したメッセージをログに書き、受信イベントを発生させます。</summary>
+        void OnReceived(object sender, MessageArgs e)
+        {
+            if (log != null)
+                log.Write(e);
+            RaiseReceived(e);
         }
 
         EventHandler timedOutHandler;
@@ -149,12 +170,12 @@ namespace MELVALOR.Net
         /// <summary>
         /// 認証情報を用いてサーバーに接続します。
         /// </summary>
-        public string ConnectWithLogon(ServerLogon logon)
+        public string ConnectWithLogon(IFtpLogon logon)
         {
             return ConnectCore(true, logon);
         }
 
-        string ConnectCore(bool withLogon, ServerLogon logon)
+        string ConnectCore(bool withLogon, IFtpLogon logon)
         {
             socket = new ServerSocket();
             try
@@ -168,12 +189,7 @@ namespace MELVALOR.Net
                 throw new ServerConnectException();
             }
 
-            // With logon, the stream is not taken from the socket here, so it stays as it was
-            // before.
-            if (!withLogon)
-            {
-                stream = socket.GetStream();
-            }
+            stream = socket.GetStream();
 
             socket.ReceiveTimeout = timeoutSeconds * 1000;
             socket.SendTimeout = timeoutSeconds * 1000;
@@ -184,14 +200,21 @@ namespace MELVALOR.Net
             thread.Name = "MELVALOR コネクションスレッド";
             thread.Start();
 
-            GreetingCommand cmd = new GreetingCommand();
-            // Only enqueues the greeting; IsAborted is read right afterwards without waiting for
-            // the command to finish.
+            ResponseCommand cmd = new ResponseCommand();
             Send(cmd);
             if (cmd.IsAborted)
                 throw new ServerConnectException();
 
-            return cmd.GreetingText;
+            // The greeting is the first reply the logon answers.
+            if (withLogon)
+            {
+                LogonCommand logonCommand = new LogonCommand(logon, cmd.ResponseText);
+                Send(logonCommand);
+                if (logonCommand.IsAborted)
+                    throw new ServerConnectException();
+            }
+
+            return cmd.ResponseText;
         }
 
         /// <summary>
@@ -207,11 +230,14 @@ namespace MELVALOR.Net
         }
 
         /// <summary>
-        /// コマンドを送信キューに追加します。
+        /// コマンドを送信キューに追加し、その実行が終わるまで待ちます。
         /// </summary>
         /// <param name="e"></param>
         public void Send(FtpCommand e)
         {
+            // completionLock is held from before the command is queued, so the receive loop's
+            // pulse for it cannot come before the wait.
+            Monitor.Enter(completionLock);
             // Pulses while holding the lock so the receive loop wakes only after the command is
             // visible in the queue.
             Monitor.Enter(queueLock);
@@ -219,8 +245,9 @@ namespace MELVALOR.Net
             Monitor.PulseAll(queueLock);
             Monitor.Exit(queueLock);
 
-            // The Sent event fires once the command is queued, not when it reaches the server.
-            RaiseSent(e);
+            while (!e.IsRunning)
+                Monitor.Wait(completionLock);
+            Monitor.Exit(completionLock);
         }
 
         FtpCommand currentCommand;
@@ -272,9 +299,9 @@ namespace MELVALOR.Net
                 // 受信待ち状態に入る
                 while (queue.Count == 0)
                 {
-                    // Waits pollInterval seconds per round and raises TimedOut after each empty
-                    // round; with a poll interval of 0 this spins without pausing.
-                    if (!Monitor.Wait(queueLock, new System.TimeSpan(0, 0, 0, pollInterval)))
+                    // Waits pollInterval milliseconds per round and raises TimedOut after each empty
+                    // round.
+                    if (!Monitor.Wait(queueLock, pollInterval))
                     {
                         RaiseTimedOut(EventArgs.Empty);
                     }
@@ -308,7 +335,7 @@ namespace MELVALOR.Net
         }
 
         /// <summary>
-        /// The value is used as seconds in ReceiveLoop, even though the name suggests milliseconds.
+        /// 待機中にTimedOutを発生させる間隔(ミリ秒)。
         /// </summary>
         public int PollMillis { get { return pollInterval; } set { pollInterval = value; } }
     }

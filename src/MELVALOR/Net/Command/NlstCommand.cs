@@ -17,21 +17,29 @@ namespace MELVALOR.Net.Command
 			this.directoryPath = directoryPath;
 		}
 
+		/// <summary>
+		/// 受信した一覧
+		/// </summary>
+		public string ListingText
+		{
+			get { return encoding.GetString(stream.ToArray()); }
+		}
+
 		//NLST は名前だけではなく、付加情報も返すかもしれないことに注意。
-		protected override bool ReceiveListing()
+		protected override bool Execute()
 		{
 			// The argument starts as the directory path plus the raw path, and the two checks
 			// below may narrow it; when both match, the second wins and only the directory path is
 			// sent.
-			string command = "NLST " + directoryPath + " " + fileOrDirectoryName.rawPath;
+			string command = "NLST " + directoryPath + " " + fileOrDirectoryName.FullPath;
 			// A filter whose directory is the current one sends just its file name, so the server
 			// applies it inside the directory path.
-			if (fileOrDirectoryName is PathString.PathWithFilter && fileOrDirectoryName.directory.Equals(PathKind.Current))
-				command = "NLST " + directoryPath + " " + fileOrDirectoryName.fileName;
-			if (fileOrDirectoryName is PathString.PathInfo && fileOrDirectoryName.Equals(PathKind.Current))
+			if (fileOrDirectoryName is PathString.PathWithFilter && fileOrDirectoryName.Directory.Kind == PathKind.Current)
+				command = "NLST " + directoryPath + " " + fileOrDirectoryName.Name;
+			if (fileOrDirectoryName is PathString.PathInfo && fileOrDirectoryName.Kind == PathKind.Current)
 				command = "NLST " + directoryPath;
 
-			Execute(command);
+			SendCommand(command);
 
 			//125 data connection already open; transfer starting
 
@@ -40,31 +48,31 @@ namespace MELVALOR.Net.Command
 			switch (connection.Code)
 			{
 				// Both 125 and 150 mean the transfer is starting, so they share the receive path.
-				case ReplyCode.DataConnectionAlreadyOpen:
-				case ReplyCode.FileStatusOkay:
+				case FtpReply.DataConnectionAlreadyOpen:
+				case FtpReply.FileStatusOkay:
 
-					// The data link must be fully up before reading the listing from it.
-					connection.WaitDataConnection();
+					// Clears the opening reply, so the closing reply after the data is read on its own.
+					connection.Reset();
 
 					//ダウンロード開始。
-					if (!dataCommand.DataChannel.ReceiveData(stream))
+					if (!dataCommand.DataChannel.Receive(stream))
 					{
-						lastError = new Net.CommandError(ReplyCode.Timeout, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+						lastError = new Net.CommandError(FtpReply.Timeout, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 						return false;
 					}
 
-					// Reads the closing reply that follows the data transfer; only 250 counts as
+					// Reads the closing reply that follows the data transfer; only 226 counts as
 					// success.
-					base.Execute(null);
+					SendCommand(null);
 
-					//250 正常にファイルをダウンロードが終了し、ファイル操作が完了。
+					//226 正常に一覧の転送が終了した。
 
 					switch (connection.Code)
 					{
-						case ReplyCode.FileActionCompleted:
+						case FtpReply.TransferComplete:
 							return true;
 
-						case ReplyCode.Timeout:
+						case FtpReply.Timeout:
 							lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 							return false;
 
@@ -82,7 +90,7 @@ namespace MELVALOR.Net.Command
 
 //			450 ファイル操作は完了しなかった。
 
-			if (connection.Code == ReplyCode.Timeout)
+			if (connection.Code == FtpReply.Timeout)
 			{
 				lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 				return false;

@@ -18,5 +18,32 @@ namespace MELVALOR.Net.Command
             this.source = source;
             this.destination = destination;
         }
+
+        protected override bool Execute()
+        {
+            if (!Send("RNFR " + source.FullPath, (FtpReply)350))
+                return false;
+            connection.Reset();
+            return Send("RNTO " + destination.FullPath, FtpReply.Complete);
+        }
+
+        /// <summary>
+        /// commandを送信し、応答コードがexpectedでなければエラーを記録します。
+        /// </summary>
+        private bool Send(string command, FtpReply expected)
+        {
+            SendCommand(command);
+            if (connection.Code == expected)
+                return true;
+            if (connection.Code == (FtpReply)10001)
+            {
+                lastError = new CommandError(connection, command,
+                    "サーバーからのレスポンスがありませんでした。\r\n"
+                    + "通信はタイムアウトしました。");
+                return false;
+            }
+            lastError = new CommandError(connection, command);
+            return false;
+        }
     }
 }

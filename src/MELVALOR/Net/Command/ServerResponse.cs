@@ -115,6 +115,7 @@ namespace MELVALOR.Net.Command
             {
                 lineCode = int.Parse(line.Substring(0, 3));
                 continuation = line[3] == '-';
+                body = line.Substring(4);
             } 
             else 
             {
@@ -122,10 +123,8 @@ namespace MELVALOR.Net.Command
                 // been stored yet.
                 lineCode = ((ResponseLine)lines[lines.Count - 1]).Code;
                 continuation = true;
+                body = line;
             }
-			// Drops the code and the character after it even on lines without a code, so those
-			// lose their first four characters.
-			body = line.Substring(4);
 
             ResponseLine newLine = new ResponseLine(lineCode);
             // Lines with a code already seen are merged into that entry, keeping one entry per
@@ -171,6 +170,16 @@ namespace MELVALOR.Net.Command
             public ResponseLine(int code)
             {
                 Code = code;
+            }
+
+            public string Text
+            {
+                get { return text; }
+            }
+
+            public void Append(string body)
+            {
+                text += body;
             }
         }
 

@@ -7,6 +7,8 @@ namespace MELVALOR.Net.Command
     /// </summary>
     internal class StagedTransferCommand : CacheAwareCommand
     {
+        private readonly NlstCommand command;
+
         public StagedTransferCommand(DataCommand dataCommand, string listCommand, bool recursive, FtpPath path, DirectoryListingCache cache, Reporter reporter)
             : base(path, cache, reporter)
         {
@@ -27,7 +29,7 @@ namespace MELVALOR.Net.Command
 
         protected override string GetCommandText()
         {
-            return command.CommandText;
+            return command.ListingText;
         }
     }
 }

@@ -10,19 +10,19 @@ namespace MELVALOR.Net.Command
 		{
 		}
 
-		protected override bool ReadSystemType()
+		protected override bool Execute()
 		{
 			string command = "SYST";
 
-			Execute(command);
+			SendCommand(command);
 
 			//応答は以下の通り。
 
 			//215 システム名 システム名は、IANA のアサインド・ナンバーズで名前が定められているシステムの1つ ("type L8" が妥当な回答であることに注意)
 
-			if (connection.Code != ReplyCode.SystemName)
+			if (connection.Code != FtpReply.SystemName)
 			{
-				if (connection.Code == ReplyCode.Timeout)
+				if (connection.Code == FtpReply.Timeout)
 				{
 					lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 					return false;
@@ -32,7 +32,7 @@ namespace MELVALOR.Net.Command
 			}
 
 			// Only a 215 reply gets here; its text is trimmed and kept as the system type.
-			systemType = connection.GetMessage(215).Trim();
+			systemType = connection.GetLineText(215).Trim();
 
 			return true;
 		}

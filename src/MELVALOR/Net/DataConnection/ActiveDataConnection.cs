@@ -18,7 +18,7 @@ namespace MELVALOR.Net.DataConnection
 		/// <summary>
 		/// Active mode listens locally and waits for the server to connect in.
 		/// </summary>
-		public override bool Open()
+		public override bool Connect()
 		{
 			tcpListener = new TcpListener(localEndPoint);
 			try
@@ -33,7 +33,7 @@ namespace MELVALOR.Net.DataConnection
 			return true;
 		}
 
-		protected override bool waitDTP()
+		protected override bool BeginTransfer()
 		{
 			// Blocks until the server connects; the listener stops after one client since each
 			// link serves a single transfer.

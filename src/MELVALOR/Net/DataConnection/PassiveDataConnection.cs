@@ -20,7 +20,7 @@ namespace MELVALOR.Net.DataConnection
 		/// Passive mode connects out to the address the server announced; any failure returns
 		/// false.
 		/// </summary>
-		public override bool Open()
+		public override bool Connect()
 		{
 			client = new TcpClient();
 			try
@@ -34,7 +34,7 @@ namespace MELVALOR.Net.DataConnection
 			return true;
 		}
 
-		protected override bool waitDTP()
+		protected override bool BeginTransfer()
 		{
 			canSend = true;
 			return true;

@@ -1,7 +1,7 @@
 using System.IO;
-using MELVALOR.Net;
+using MELVALOR.PathString;
 
-namespace Ftp
+namespace MELVALOR.Net.Command
 {
 	/// <summary>
 	/// ディレクトリ構造取得動作
@@ -9,6 +9,10 @@ namespace Ftp
 	internal partial class ListCommand
 		:FtpCommand
 	{
+		private readonly DataCommand dataCommand;
+		private readonly MemoryStream stream;
+		private readonly FtpPath path;
+
 		#region メンバセット
 
 		/// <summary>
@@ -20,7 +24,7 @@ namespace Ftp
 			{
 				// The listing is decoded from everything buffered so far, so reading it before the
 				// transfer finishes gives partial text.
-				return this.ki.GetString(this.ev.ToArray());
+				return this.encoding.GetString(this.stream.ToArray());
 			}
 		}
 
@@ -29,43 +33,43 @@ namespace Ftp
 		/// <summary>
 		/// コンテキスト指定コンストラクタ
 		/// </summary>
-		/// <param name="connection">コンテキスト</param>
-		/// <param name="directoryName">メッセージ用ディレクトリ名</param>
-		public ListCommand(FtpConnection connection, string directoryName) : base(false)
+		/// <param name="dataCommand">データコネクションのコマンド</param>
+		/// <param name="path">一覧を取得するパス</param>
+		public ListCommand(DataCommand dataCommand, FtpPath path)
 		{
-			this.eu = connection;
-			this.ev = new MemoryStream();
-			this.et = directoryName;
+			this.dataCommand = dataCommand;
+			this.stream = new MemoryStream();
+			this.path = path;
 		}
 
 		/// <summary>
 		/// 動作処理
 		/// </summary>
 		/// <returns>成功状態フラグ</returns>
-		protected override bool SendList()
+		protected override bool Execute()
 		{
-			string command = "LIST " + this.et;
+			string command = "LIST " + this.path.FullPath;
 			// The reply code to LIST decides whether a data transfer follows.
-			this.de(command); // ディレクトリ欲しい
+			this.SendCommand(command); // ディレクトリ欲しい
 
-			switch (this.db.ky)
+			switch (this.connection.Code)
 			{
 				// 開かれた
 				case FtpReply.DataConnectionAlreadyOpen:
 				// 開かれた
-				case FtpReply.OpeningDataConnection:
+				case FtpReply.FileStatusOkay:
 					// Both "already open" and "opening" replies lead to the same transfer: the
 					// data connection is readied, its content is copied into the buffer, then the
 					// final reply is awaited.
-					this.db.lv(); // 転送準備
-					this.eu.kn.gz(this.ev); // 内容保存
-					this.de((string)null); // 最後に来る通知を待ち受け
+					this.connection.Reset(); // 転送準備
+					this.dataCommand.DataChannel.Receive(this.stream); // 内容保存
+					this.SendCommand((string)null); // 最後に来る通知を待ち受け
 					// Only a closing-data-connection reply after the transfer counts as success;
 					// any other code fails even though data may have been buffered.
-					switch (this.db.ky)
+					switch (this.connection.Code)
 					{
 						// 全データ送り終わった
-						case FtpReply.ClosingDataConnection:
+						case FtpReply.TransferComplete:
 						{
 							// 処理終了
 							return true;
@@ -74,14 +78,14 @@ namespace Ftp
 						// タイムアウト
 						case FtpReply.Timeout:
 						{
-							this.da = new az(this.db, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+							this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 							return false;
 						}
 
 						// 送れてない
 						default:
 						{
-							this.da = new az(this.db, command);
+							this.lastError = new CommandError(this.connection, command);
 							return false;
 						}
 					}
@@ -90,14 +94,14 @@ namespace Ftp
 				case FtpReply.Timeout:
 				{
 					// A timeout on the first reply fails before any data connection is used.
-					this.da = new az(this.db, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+					this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 					return false;
 				}
 
 				// 送れてない
 				default:
 				{
-					this.da = new az(this.db, command);
+					this.lastError = new CommandError(this.connection, command);
 					return false;
 				}
 			}

@@ -1,6 +1,4 @@
-using MELVALOR.Net;
-
-namespace Ftp
+namespace MELVALOR.Net.Command
 {
 	/// <summary>
 	/// 応答取得動作
@@ -8,6 +6,8 @@ namespace Ftp
 	internal partial class ResponseCommand
 		:FtpCommand
 	{
+		private string responseText;
+
 		#region メンバセット
 
 		/// <summary>
@@ -17,7 +17,7 @@ namespace Ftp
 		{
 			get
 			{
-				return this.dm;
+				return this.responseText;
 			}
 		}
 
@@ -26,27 +26,27 @@ namespace Ftp
 		/// <summary>
 		/// 非初期化コンストラクタ
 		/// </summary>
-		public ResponseCommand() : base(false){}
+		public ResponseCommand(){}
 
 		/// <summary>
 		/// 動作処理
 		/// </summary>
 		/// <returns>成功状態フラグ</returns>
-		protected override bool ReadResponse()
+		protected override bool Execute()
 		{
 			// Passing null sends nothing and only waits for a server reply.
-			if (this.de((string)null))
+			if (this.SendCommand((string)null))
 			{
 				// サーバー応答とって返す
-				this.dm = this.db.kx;
+				this.responseText = this.connection.Text;
 				// A received reply with null text still counts as failure.
-				return (this.dm != null);
+				return (this.responseText != null);
 			}
 			else
 			{
 				// No reply within the wait is reported as a timeout; the command text is empty
 				// because nothing was sent.
-				this.da = new az(this.db, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+				this.lastError = new CommandError(this.connection, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 				return false;
 			}			
 		}

@@ -1,0 +1,13 @@
+namespace MELVALOR.Net.Command {
+    using System;
+
+    internal partial class DirectoryListCommand {
+        private readonly ListCommand listCommand;
+        /// <summary>
+        /// LISTで受信した一覧
+        /// </summary>
+        protected override string GetCommandText() {
+            return this.listCommand.ListingText;
+        }
+    }
+}
