@@ -53,6 +53,14 @@ namespace MELVALOR.Tests
         }
 
         /// <summary>
+        /// Gives a file on the server's disk to the FTP user.
+        /// </summary>
+        public static void GiveToUser(string local)
+        {
+            System.Diagnostics.Process.Start("chown", new[] { User, local }).WaitForExit();
+        }
+
+        /// <summary>
         /// The disk path of a path on the server.
         /// </summary>
         public static string Local(string serverPath)
