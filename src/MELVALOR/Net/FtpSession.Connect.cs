@@ -77,7 +77,11 @@ namespace MELVALOR.Net
         /// </summary>
         internal DataCommand CreateDataCommand(bool passive)
         {
-            ConnectionParameters parameters = new ConnectionParameters(portEntry, connection.LocalEndPoint.Address, null,
+            // The control socket is dual-mode, so an IPv4 address comes as an IPv4-mapped one.
+            System.Net.IPAddress localAddress = connection.LocalEndPoint.Address;
+            if (localAddress.IsIPv4MappedToIPv6)
+                localAddress = localAddress.MapToIPv4();
+            ConnectionParameters parameters = new ConnectionParameters(portEntry, localAddress, null,
                 blockSize, 1, (int)timeout.TotalSeconds, false, externalAddress, connection.Proxy);
             DataCommand command;
             if (passive)
