@@ -14,7 +14,7 @@ echo "$FTP_USER:$FTP_PASSWORD" | chpasswd
 mkdir -p "$FTP_ROOT" /var/run/vsftpd/empty
 chown "$FTP_USER:" "$FTP_ROOT"
 
-pkill -f "vsftpd $conf" || true
+pkill -f "vsftpd .*-olisten_port=$FTP_PORT\$" || true
 sleep 0.2
 vsftpd "$conf" -olisten_address="$FTP_HOST" -olisten_port="$FTP_PORT"
 for i in $(seq 50); do
