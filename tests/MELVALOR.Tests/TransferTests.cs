@@ -116,8 +116,6 @@ namespace MELVALOR.Tests
             Assert.Equal("127,0,0,1,157,8", first.GetPortArgument());
             Assert.Equal("127,0,0,1,157,9", second.GetPortArgument());
             Assert.Null(entry.CreateConnection(parameters));
-            first.Finish();
-            second.Finish();
         }
     }
 }
