@@ -43,6 +43,18 @@ namespace MELVALOR.Tests
         }
 
         [Fact]
+        public void UploadAbortedBeforeItRunsSendsNoStor()
+        {
+            string dir = TestServer.NewDirectory("abort");
+            DataCommand data = session.CreateDataCommand(true);
+            UploadCommand upload = new UploadCommand(data, new PathWithFilter(dir + "up.bin"), new MemoryStream(new byte[10]));
+            upload.Abort();
+            Assert.True(Transfer(data, upload).IsAborted);
+            Assert.DoesNotContain(TestServer.Sent(upload), text => text.StartsWith("STOR"));
+            Assert.False(File.Exists(TestServer.Local(dir + "up.bin")));
+        }
+
+        [Fact]
         public void MissingFileFailsWith550AndTheSessionGoesOn()
         {
             string dir = TestServer.NewDirectory("missing");

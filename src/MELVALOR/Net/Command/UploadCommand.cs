@@ -29,8 +29,8 @@ namespace MELVALOR.Net.Command
         }
 
         /// <summary>
-        /// The request is recorded even when no data channel exists yet, so Execute can cancel it
-        /// once the transfer starts.
+        /// The request is recorded even when no data channel exists yet, so Execute can stop
+        /// before the transfer starts.
         /// </summary>
         public override void Abort()
         {
@@ -53,11 +53,11 @@ namespace MELVALOR.Net.Command
 
             lock (syncRoot)
             {
-                // Cancels an abort that arrived before Execute; the STOR command is still sent
-                // afterwards.
+                // An abort that arrived before Execute cancels the transfer, and STOR is not sent.
                 if (abortRequested)
                 {
                     dataCommand.DataChannel.Cancel();
+                    return false;
                 }
             }
 
