@@ -1185,10 +1185,10 @@ namespace MELVALOR.Net.Command {
             this.SendCommand(tmp);
             switch(this.connection.Code) {	//レスポンスコードによって
                 case FtpReply.FileState:
-                    // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700"; a form with
-                    // fractional seconds does not match, and ParseExact throws.
+                    // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700", and may add
+                    // fractional seconds, e.g. "20240105130700.250".
                     string result = this.connection.GetLineText(213).Trim();
-                    string[] su = new string[] { "yyyyMMddHHmmss" };
+                    string[] su = new string[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.FFFFFFF" };
                     this.modifiedTime = DateTime.ParseExact(result, su, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
                     // Only a successful reply is cached; errors are asked again on every call.
                     this.cache.SetPathTime(this.path, this.modifiedTime);	//TimeStampを保存
