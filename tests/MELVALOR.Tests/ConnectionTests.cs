@@ -22,6 +22,7 @@ namespace MELVALOR.Tests
             LogonCommand2 quit = new LogonCommand2(new BasicFtpLogon(TestServer.User, TestServer.Password));
             session.ExecuteCommand(quit);
             Assert.False(quit.IsAborted);
+            Assert.False(quit.IsRunning);
             session.Disconnect();
             Assert.False(session.Connected);
 
@@ -41,6 +42,21 @@ namespace MELVALOR.Tests
             Assert.Throws<ServerConnectException>(() => session.Connect(TestServer.Host, TestServer.Port,
                 new BasicFtpLogon(TestServer.User, "not-" + TestServer.Password), new MessageLog(new StringWriter())));
             Assert.False(session.Connected);
+        }
+
+        [Fact]
+        public void DisconnectEndsTheReceiveThread()
+        {
+            ServerConnection connection = new ServerConnection(TestServer.Host, TestServer.Port, null, null, new SessionOptions());
+            connection.PollMillis = 20;
+            int timedOut = 0;
+            connection.TimedOut += delegate { timedOut++; };
+            connection.Connect();
+            connection.Disconnect();
+            System.Threading.Thread.Sleep(100);
+            int afterDisconnect = timedOut;
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(afterDisconnect, timedOut);
         }
 
         [Fact]

@@ -275,9 +275,7 @@ namespace MELVALOR.Net.Command {
         }
         public bool IsRunning {
             get {
-                // Returns isComplete as it is, so it is true once the command has finished,
-                // despite the name.
-                return this.isComplete;
+                return !this.isComplete;
             }
         }
         /// <summary>

@@ -177,6 +177,8 @@ namespace MELVALOR.Net
 
         string ConnectCore(bool withLogon, IFtpLogon logon)
         {
+            // A previous connection's socket and receive thread end first.
+            Disconnect();
             socket = new ServerSocket();
             try
             {
@@ -186,6 +188,7 @@ namespace MELVALOR.Net
             }
             catch (SocketException)
             {
+                Disconnect();
                 throw new ServerConnectException();
             }
 
@@ -203,7 +206,10 @@ namespace MELVALOR.Net
             ResponseCommand cmd = new ResponseCommand();
             Send(cmd);
             if (cmd.IsAborted)
+            {
+                Disconnect();
                 throw new ServerConnectException();
+            }
 
             // The greeting is the first reply the logon answers.
             if (withLogon)
@@ -211,14 +217,17 @@ namespace MELVALOR.Net
                 LogonCommand logonCommand = new LogonCommand(logon, cmd.ResponseText);
                 Send(logonCommand);
                 if (logonCommand.IsAborted)
+                {
+                    Disconnect();
                     throw new ServerConnectException();
+                }
             }
 
             return cmd.ResponseText;
         }
 
         /// <summary>
-        /// ソケットを終了します。
+        /// ソケットと受信スレッドを終了します。
         /// </summary>
         public void Disconnect()
         {
@@ -227,6 +236,11 @@ namespace MELVALOR.Net
                 socket.Close();
                 socket = null;
             }
+            // The receive thread ends once it finds it is no longer the connection's thread.
+            Monitor.Enter(queueLock);
+            thread = null;
+            Monitor.PulseAll(queueLock);
+            Monitor.Exit(queueLock);
         }
 
         /// <summary>
@@ -245,7 +259,7 @@ namespace MELVALOR.Net
             Monitor.PulseAll(queueLock);
             Monitor.Exit(queueLock);
 
-            while (!e.IsRunning)
+            while (e.IsRunning)
                 Monitor.Wait(completionLock);
             Monitor.Exit(completionLock);
         }
@@ -299,6 +313,12 @@ namespace MELVALOR.Net
                 // 受信待ち状態に入る
                 while (queue.Count == 0)
                 {
+                    // A thread that Disconnect has let go ends once the queue is empty.
+                    if (thread != Thread.CurrentThread)
+                    {
+                        Monitor.Exit(queueLock);
+                        return;
+                    }
                     // Waits pollInterval milliseconds per round and raises TimedOut after each empty
                     // round.
                     if (!Monitor.Wait(queueLock, pollInterval))
@@ -306,12 +326,13 @@ namespace MELVALOR.Net
                         RaiseTimedOut(EventArgs.Empty);
                     }
                 }
-                // The lock is released before dequeuing, so Dequeue runs outside queueLock.
+                // Dequeues before the lock is released, so no other thread can take the command
+                // that was counted.
+                currentCommand = queue.Dequeue();
                 Monitor.Exit(queueLock);
 
                 // The handlers are attached only for the length of one Run, so events from
                 // finished commands are not forwarded.
-                currentCommand = queue.Dequeue();
                 currentCommand.Sent += new MessageSendHandler(OnSent);
                 currentCommand.Received += new MessageReceiveHandler(OnReceived);
 

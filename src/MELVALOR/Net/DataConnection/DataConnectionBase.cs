@@ -78,9 +78,10 @@ namespace MELVALOR.Net.DataConnection
         /// </summary>
         protected virtual void RaiseProgress(DataEventArgs e)
         {
-            if (progressHandler != null)
+            DataEventHandler handler = progressHandler;
+            if (handler != null)
             {
-                progressHandler(this, e);
+                handler(this, e);
             }
         }
 
