@@ -1185,7 +1185,7 @@ namespace MELVALOR.Net.Command {
                 case FtpReply.FileState:
                     // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700", and may add
                     // fractional seconds, e.g. "20240105130700.250".
-                    string result = this.connection.GetLineText(213).Trim();
+                    string result = this.connection.GetLineText((int)FtpReply.FileState).Trim();
                     string[] su = new string[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.FFFFFFF" };
                     this.modifiedTime = DateTime.ParseExact(result, su, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
                     // Only a successful reply is cached; errors are asked again on every call.

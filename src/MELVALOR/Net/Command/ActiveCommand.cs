@@ -45,7 +45,7 @@ namespace MELVALOR.Net.Command
                     lastError = new CommandError(
                         connection, command, "送信コマンドはサーバーに拒否されました。PORTコマンドによってローカルアドレスが通知された可能性があります。" + connection.Text);
                     return false;
-                case (FtpReply)200:
+                case FtpReply.ActionCompleted:
                     // 準備完了するまで待つ
                     while (!dataChannel.IsConnected)
                         System.Threading.Thread.Sleep(10);
@@ -54,7 +54,7 @@ namespace MELVALOR.Net.Command
                     return true;
             }
 
-            if (code == (FtpReply)10001)
+            if (code == FtpReply.NoResponse)
             {
                 lastError = new CommandError(
                 connection, command,

@@ -41,7 +41,7 @@ namespace MELVALOR.Net.Command
                 case (FtpReply)211:
                 case (FtpReply)214:
                     break;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");

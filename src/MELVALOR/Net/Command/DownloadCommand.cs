@@ -73,11 +73,11 @@ namespace MELVALOR.Net.Command
             // command before any data is read.
             switch (code)
             {
-                case (FtpReply)550:
+                case FtpReply.FileNotFound:
                     lastError = new CommandError(connection, command,
                         "ファイルの読み出しに失敗しました。\r\n" + path.FullPath);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
@@ -85,8 +85,8 @@ namespace MELVALOR.Net.Command
                 default:
                     lastError = new CommandError(connection, command);
                     return false;
-                case (FtpReply)125:
-                case (FtpReply)150:
+                case FtpReply.DataConnectionAlreadyOpen:
+                case FtpReply.FileStatusOkay:
                     break;
             }
 
@@ -94,7 +94,7 @@ namespace MELVALOR.Net.Command
             connection.Reset();
             if (!dataCommand.DataChannel.Receive(stream))
             {
-                lastError = new CommandError((FtpReply)10001,
+                lastError = new CommandError(FtpReply.NoResponse,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");
                 return false;
@@ -113,7 +113,7 @@ namespace MELVALOR.Net.Command
                         "コネクションが閉じられ、データ転送を中止しました。\r\n"
                         + path.FullPath);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");

@@ -34,16 +34,16 @@ namespace MELVALOR.Net.Command
             // reply, and any other code keeps the generic error.
             switch (connection.Code)
             {
-                case (FtpReply)250:
+                case FtpReply.Complete:
                 case (FtpReply)257:
                     return true;
-                case (FtpReply)550:
+                case FtpReply.FileNotFound:
                     lastError = new CommandError(connection, command, "存在しないディレクトリを参照しようとしました。\r\n" + path.FullPath);
                     return false;
                 case (FtpReply)521:
                     lastError = new CommandError(connection, command, "ディレクトリを作成できません。ディレクトリはすでに存在します。\r\n" + path.FullPath);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:

@@ -32,7 +32,7 @@ namespace MELVALOR.Net.Command
             // other code the generic error.
             if (code != (FtpReply)227)
             {
-                if (code != (FtpReply)10001)
+                if (code != FtpReply.NoResponse)
                 {
                     lastError = new CommandError(connection, command);
                     return false;

@@ -41,9 +41,9 @@ namespace MELVALOR.Net.Command
             FtpReply code;
             code = connection.Code;
 
-            if (code != (FtpReply)200)
+            if (code != FtpReply.ActionCompleted)
             {
-                if (code == (FtpReply)10001) {
+                if (code == FtpReply.NoResponse) {
                 	lastError = new CommandError(connection, command,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");

@@ -35,15 +35,15 @@ namespace MELVALOR.Net.Command
             // and 10001 means no reply arrived.
             switch (connection.Code)
             {
-                case (FtpReply)250:
+                case FtpReply.Complete:
                 case (FtpReply)257:
                     return true;
-                case (FtpReply)550:
+                case FtpReply.FileNotFound:
                     string s = "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + path.FullPath + " は存在しないか、アクセスできない状態です。";
                     lastError = new CommandError(
                         connection, command, s);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");

@@ -35,7 +35,7 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
             if (connection.Code == expected)
                 return true;
-            if (connection.Code == (FtpReply)10001)
+            if (connection.Code == FtpReply.NoResponse)
             {
                 lastError = new CommandError(connection, command,
                     "サーバーからのレスポンスがありませんでした。\r\n"

@@ -26,10 +26,10 @@ namespace MELVALOR.Net.Command
             // 200 and 250 both count as success; any other code is stored as an error.
             switch (connection.Code)
             {
-                case (FtpReply)200:
-                case (FtpReply)250:
+                case FtpReply.ActionCompleted:
+                case FtpReply.Complete:
                     return true;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");

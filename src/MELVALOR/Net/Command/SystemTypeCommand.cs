@@ -32,7 +32,7 @@ namespace MELVALOR.Net.Command
 			}
 
 			// Only a 215 reply gets here; its text is trimmed and kept as the system type.
-			systemType = connection.GetLineText(215).Trim();
+			systemType = connection.GetLineText((int)FtpReply.SystemName).Trim();
 
 			return true;
 		}

@@ -36,10 +36,10 @@ namespace MELVALOR.Net.Command
             // Only 200 is treated as success.
             switch (connection.Code)
             {
-                case (FtpReply)200:
+                case FtpReply.ActionCompleted:
                     // コマンドOK。
                     break;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");

@@ -77,12 +77,12 @@ namespace MELVALOR.Net.Command
             // failure.
             switch (code)
             {
-                case (FtpReply)550:
+                case FtpReply.FileNotFound:
                 case (FtpReply)553:
                     lastError = new CommandError(connection, command,
                         "ファイルの書込みに失敗しました。\r\n" + path.FullPath);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
@@ -90,8 +90,8 @@ namespace MELVALOR.Net.Command
                 default:
                     lastError = new CommandError(connection, command);
                     return false;
-                case (FtpReply)125:
-                case (FtpReply)150:
+                case FtpReply.DataConnectionAlreadyOpen:
+                case FtpReply.FileStatusOkay:
                     break;
             }
 
@@ -99,7 +99,7 @@ namespace MELVALOR.Net.Command
             connection.Reset();
             if (!dataCommand.DataChannel.Send(stream))
             {
-                lastError = new CommandError((FtpReply)10001,
+                lastError = new CommandError(FtpReply.NoResponse,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");
                 return false;
@@ -118,7 +118,7 @@ namespace MELVALOR.Net.Command
                         "コネクションが閉じられ、データ転送を中止しました。\r\n"
                         + path.FullPath);
                     return false;
-                case (FtpReply)10001:
+                case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
