@@ -42,7 +42,7 @@ namespace Example
                 Console.WriteLine("--- downloaded " + file.FullPath + " ---");
                 Console.Write(Encoding.UTF8.GetString(received.ToArray()));
 
-                Run(session, new LogonCommand2(new BasicFtpLogon(user, password)));
+                Run(session, new LogoffCommand(new BasicFtpLogon(user, password)));
                 return 0;
             }
             catch (ServerConnectException)

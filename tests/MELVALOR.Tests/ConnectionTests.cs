@@ -19,7 +19,7 @@ namespace MELVALOR.Tests
             Assert.StartsWith("220", greeting);
             Assert.True(session.Connected);
 
-            LogonCommand2 quit = new LogonCommand2(new BasicFtpLogon(TestServer.User, TestServer.Password));
+            LogoffCommand quit = new LogoffCommand(new BasicFtpLogon(TestServer.User, TestServer.Password));
             session.ExecuteCommand(quit);
             Assert.False(quit.IsAborted);
             Assert.False(quit.IsRunning);

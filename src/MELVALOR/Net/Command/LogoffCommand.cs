@@ -3,7 +3,7 @@ namespace MELVALOR.Net.Command
     /// <summary>
     /// ログオフコマンド「QUIT」
     /// </summary>
-    internal class LogonCommand2 : FtpCommand
+    internal class LogoffCommand : FtpCommand
     {
         private IFtpLogon logon;
 
@@ -17,7 +17,7 @@ namespace MELVALOR.Net.Command
         /// コンストラクタ
         /// </summary>
         /// <param name="logon">認証クラスのインスタンス。テンプレートパターン。</param>
-        public LogonCommand2(IFtpLogon logon)
+        public LogoffCommand(IFtpLogon logon)
         {
             this.logon = logon;
         }
