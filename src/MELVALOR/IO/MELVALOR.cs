@@ -130,13 +130,13 @@ namespace MELVALOR.IO {
                 // means the bit plus execute, uppercase means the bit without execute.
                 bool setUID = (strPermission[3] == 's') || (strPermission[3] == 'S');
                 bool setGID = (strPermission[6] == 's') || (strPermission[6] == 'S');
-                bool setTemporally = (strPermission[9] == 't') || (strPermission[9] == 'T');
+                bool setSticky = (strPermission[9] == 't') || (strPermission[9] == 'T');
                 // Octal-style sum per class: "rwx" gives 4+2+1 = 7, "rws" gives 4+2+0+1 = 7, "rwS"
                 // gives 6.
                 PermissionFlag permissionUser = (PermissionFlag)((strPermission[1] == 'r' ? 4 : 0) + (strPermission[2] == 'w' ? 2 : 0) + (strPermission[3] == 'x' ? 1 : 0) + (strPermission[3] == 's' ? 1 : 0));
                 PermissionFlag permissionGroup = (PermissionFlag)((strPermission[4] == 'r' ? 4 : 0) + (strPermission[5] == 'w' ? 2 : 0) + (strPermission[6] == 'x' ? 1 : 0) + (strPermission[6] == 's' ? 1 : 0));
                 PermissionFlag permissionOther = (PermissionFlag)((strPermission[7] == 'r' ? 4 : 0) + (strPermission[8] == 'w' ? 2 : 0) + (strPermission[9] == 'x' ? 1 : 0) + (strPermission[9] == 't' ? 1 : 0));
-                ld.Permission = new Permission(ld.IsDirectory, permissionUser, permissionGroup, permissionOther, setUID, setGID, setTemporally);
+                ld.Permission = new Permission(ld.IsDirectory, permissionUser, permissionGroup, permissionOther, setUID, setGID, setSticky);
 
                 ld.OwnerUser = match.Groups["User"].Value;
                 ld.OwnerGroup = match.Groups["Group"].Value;
@@ -204,11 +204,11 @@ namespace MELVALOR.IO {
 
             // Example: "2024 Jan 05 13 07 00" fits the MMM form, and "2024 3 05 00 00 00" fits the
             // M form.
-            string[] fs = new string[] { "yyyy M dd HH mm ss", "yyyy MM dd HH mm ss", "yyyy MMM dd HH mm ss" };
+            string[] formats = new string[] { "yyyy M dd HH mm ss", "yyyy MM dd HH mm ss", "yyyy MMM dd HH mm ss" };
 
             DateTime result;
             try {
-                result = DateTime.ParseExact(strUnit, fs, System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
+                result = DateTime.ParseExact(strUnit, formats, System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
             } catch {
                 // An unparseable date becomes DateTime.MinValue rather than dropping the entry.
                 result = DateTime.MinValue;
@@ -315,7 +315,7 @@ namespace MELVALOR.Net.Command {
             
             // Idle deadline: each read that returns data pushes it forward, so only a silence
             // longer than timeoutMSec ends the wait.
-            DateTime result = DateTime.Now.AddMilliseconds(this.timeoutMSec);	//実際に停止するタイムアウト日時
+            DateTime deadline = DateTime.Now.AddMilliseconds(this.timeoutMSec);	//実際に停止するタイムアウト日時
             bool complete;
             while (true) {
                 int nowread = 0;
@@ -328,12 +328,12 @@ namespace MELVALOR.Net.Command {
                 // A zero-byte read is taken as no data yet, so the loop polls every 50 ms until
                 // the deadline passes.
                 if (nowread == 0) {
-                    if (result < DateTime.Now) {
+                    if (deadline < DateTime.Now) {
                         return false;
                     }
                     System.Threading.Thread.Sleep(50);
                 } else {
-                    result = DateTime.Now.AddMilliseconds(this.timeoutMSec);
+                    deadline = DateTime.Now.AddMilliseconds(this.timeoutMSec);
                     // Prepends the incomplete tail from the previous chunk before decoding with
                     // code page 50220.
                     string received = rest + Encoding.GetEncoding(50220).GetString(buffer, 0, nowread);
@@ -746,26 +746,25 @@ namespace MELVALOR.Net.Command {
             this.target = target;
         }
         protected override bool Execute() {
-            string dirCommand;
+            string command;
             if(this.target.TargetDirectory.Equals(this.session.Path)) {	//ファイルを含んでいるディレクトリが、カレントディレクトリと同じなら
-                dirCommand = "DELE " + this.target.TargetName;
+                command = "DELE " + this.target.TargetName;
             } else {	//カレントディレクトリではないことを意味する
-                dirCommand = "DELE " + this.target.TargetPath;
+                command = "DELE " + this.target.TargetPath;
             }
-            this.SendCommand(dirCommand);
+            this.SendCommand(command);
             switch(this.connection.Code) {	//レスポンスコードによって
                 case FtpReply.ActionCompleted:
                 case FtpReply.Complete:	//処理完了
                     return true;
                 case FtpReply.FileNotFound:
-                    string error1 = "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + this.target.TargetPath + " は存在しないか、アクセスできない状態です。";
-                    this.lastError = new CommandError(this.connection, dirCommand, error1);
+                    this.lastError = new CommandError(this.connection, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + this.target.TargetPath + " は存在しないか、アクセスできない状態です。");
                     return false;
                 case FtpReply.NoResponse:
-                    this.lastError = new CommandError(this.connection, dirCommand, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default://その他エラーへ
-                    this.lastError = new CommandError(this.connection, dirCommand);
+                    this.lastError = new CommandError(this.connection, command);
                     return false;
             }
         }
@@ -1045,7 +1044,7 @@ namespace MELVALOR.Net.Command {
         private DirectoryListingCache cache;
         private string listing;
         private Reporter reporter;
-        protected abstract string GetCommandText();
+        protected abstract string GetListingText();
         public string Listing {
             get {
                 return this.listing;
@@ -1080,8 +1079,8 @@ namespace MELVALOR.Net.Command {
             if(!base.Execute()) {
                 return false;
             }
-            this.reporter.Report(this.GetCommandText());
-            this.cache.AddListing(this.GetCommandText(), this.path);
+            this.reporter.Report(this.GetListingText());
+            this.cache.AddListing(this.GetListingText(), this.path);
             this.listing = this.cache.GetListing(this.path);
             // Reads back through the cache, so a cacheSeconds of 0 or less makes this return false
             // even right after a store.
@@ -1116,24 +1115,24 @@ namespace MELVALOR.Net.Command {
     /// <para>LOGINのコマンドのクラス</para>
     /// </summary>
     internal partial class LogonCommand : FtpCommand {
-        private readonly string initailPath;
+        private readonly string initialReply;
         private readonly IFtpLogon logon;
-        public LogonCommand(IFtpLogon logon, string initialPath) {
+        public LogonCommand(IFtpLogon logon, string initialReply) {
             this.logon = logon;
-            this.initailPath = initialPath;
+            this.initialReply = initialReply;
         }
         protected override bool Execute() {
-            string cwd = this.initailPath;
+            string reply = this.initialReply;
 
-            // Retries while the logon callback supplies new credentials; each pass uses the reply
-            // text of the last login as the next path.
+            // Retries while the logon callback supplies new credentials; each pass answers the
+            // reply text of the last login.
             while(true) {
-                if(cwd == null) {
+                if(reply == null) {
                     return false;
                 }
-                string user;
-                string pass;
-                if(!this.logon.Connection(cwd, out user, out pass)) {
+                string command;
+                string displayCommand;
+                if(!this.logon.Connection(reply, out command, out displayCommand)) {
                     // When Connection declines, Logon tells a cancel (false) apart from a finish
                     // (true).
                     if(!this.logon.Logon) {	//キャンセルなら
@@ -1142,10 +1141,10 @@ namespace MELVALOR.Net.Command {
                     return true;
                 }
                 this.connection.Reset();
-                if(!this.Login(user, pass)) {	//ログオンに失敗したら
+                if(!this.Login(command, displayCommand)) {	//ログオンに失敗したら
                     break;	//ループ離脱
                 }
-                cwd = this.connection.Text;
+                reply = this.connection.Text;
             }
             this.lastError = new CommandError(this.connection, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
             return false;
@@ -1172,30 +1171,30 @@ namespace MELVALOR.Net.Command {
                 this.modifiedTime = ts.Time;
                 return true;
             }
-            string tmp;
+            string command;
             // Sends a bare name when the file is in the current directory, and the full path
             // otherwise.
             if(this.path.Directory.Equals(this.session.Path)) {	//ファイルを含んでいるディレクトリが、カレントディレクトリと同じなら
-                tmp = "MDTM " + this.path.Name;	//相対パス
+                command = "MDTM " + this.path.Name;	//相対パス
             } else {
-                tmp = "MDTM " + this.path.FullPath;
+                command = "MDTM " + this.path.FullPath;
             }
-            this.SendCommand(tmp);
+            this.SendCommand(command);
             switch(this.connection.Code) {	//レスポンスコードによって
                 case FtpReply.FileState:
                     // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700", and may add
                     // fractional seconds, e.g. "20240105130700.250".
                     string result = this.connection.GetLineText((int)FtpReply.FileState).Trim();
-                    string[] su = new string[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.FFFFFFF" };
-                    this.modifiedTime = DateTime.ParseExact(result, su, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
+                    string[] formats = new string[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.FFFFFFF" };
+                    this.modifiedTime = DateTime.ParseExact(result, formats, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
                     // Only a successful reply is cached; errors are asked again on every call.
                     this.cache.SetPathTime(this.path, this.modifiedTime);	//TimeStampを保存
                     return true;
                 case FtpReply.NoResponse:
-                    this.lastError = new CommandError(this.connection, tmp, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:	//レスポンスがない、エラー
-                    this.lastError = new CommandError(this.connection, tmp);
+                    this.lastError = new CommandError(this.connection, command);
                     return false;
             }
         }

@@ -42,7 +42,7 @@ namespace MELVALOR.Net
             get
             {
                 if (siteCommands == null && client.Connected)
-                    SiteCommandList();
+                    LoadSiteCommandList();
                 return siteCommands;
             }
         }
@@ -80,7 +80,7 @@ namespace MELVALOR.Net
                 if (this.siteCommands == null)
                 {
                     if (this.client.Connected)
-                        SiteCommandList();
+                        LoadSiteCommandList();
                     else
                         return true;
                 }
@@ -123,7 +123,7 @@ namespace MELVALOR.Net
         /// <summary>
         /// サーバーからのサイトコマンド一覧を取得します。
         /// </summary>
-        private void SiteCommandList()
+        private void LoadSiteCommandList()
         {
             MELVALOR.Net.Command.CommandListQuery cmd = new MELVALOR.Net.Command.CommandListQuery("SITE");
             this.client.ExecuteCommand(cmd);

@@ -246,8 +246,8 @@ namespace MELVALOR.Net
         /// <summary>
         /// コマンドを送信キューに追加し、その実行が終わるまで待ちます。
         /// </summary>
-        /// <param name="e"></param>
-        public void Send(FtpCommand e)
+        /// <param name="command"></param>
+        public void Send(FtpCommand command)
         {
             // completionLock is held from before the command is queued, so the receive loop's
             // pulse for it cannot come before the wait.
@@ -255,11 +255,11 @@ namespace MELVALOR.Net
             // Pulses while holding the lock so the receive loop wakes only after the command is
             // visible in the queue.
             Monitor.Enter(queueLock);
-            queue.Enqueue(e);
+            queue.Enqueue(command);
             Monitor.PulseAll(queueLock);
             Monitor.Exit(queueLock);
 
-            while (e.IsRunning)
+            while (command.IsRunning)
                 Monitor.Wait(completionLock);
             Monitor.Exit(completionLock);
         }

@@ -6,7 +6,7 @@ namespace MELVALOR.Net.Command {
         /// <summary>
         /// LISTで受信した一覧
         /// </summary>
-        protected override string GetCommandText() {
+        protected override string GetListingText() {
             return this.listCommand.ListingText;
         }
     }

@@ -7,14 +7,14 @@ namespace MELVALOR.Net.Command
 		private readonly DataCommand dataCommand;
 		private readonly System.IO.MemoryStream stream;
 		private readonly PathString.FtpPath fileOrDirectoryName;
-		private readonly string directoryPath;
+		private readonly string listOption;
 
-		public NlstCommand(DataCommand dataCommand, string directoryPath, PathString.FtpPath fileOrDirectoryName)
+		public NlstCommand(DataCommand dataCommand, string listOption, PathString.FtpPath fileOrDirectoryName)
 		{
 			this.dataCommand = dataCommand;
 			stream = new System.IO.MemoryStream();
 			this.fileOrDirectoryName = fileOrDirectoryName;
-			this.directoryPath = directoryPath;
+			this.listOption = listOption;
 		}
 
 		/// <summary>
@@ -28,16 +28,16 @@ namespace MELVALOR.Net.Command
 		//NLST は名前だけではなく、付加情報も返すかもしれないことに注意。
 		protected override bool Execute()
 		{
-			// The argument starts as the directory path plus the raw path, and the two checks
-			// below may narrow it; when both match, the second wins and only the directory path is
+			// The argument starts as the list option plus the raw path, and the two checks
+			// below may narrow it; when both match, the second wins and only the list option is
 			// sent.
-			string command = "NLST " + directoryPath + " " + fileOrDirectoryName.FullPath;
+			string command = "NLST " + listOption + " " + fileOrDirectoryName.FullPath;
 			// A filter whose directory is the current one sends just its file name, so the server
-			// applies it inside the directory path.
+			// applies it inside the current directory.
 			if (fileOrDirectoryName is PathString.PathWithFilter && fileOrDirectoryName.Directory.Kind == PathKind.Current)
-				command = "NLST " + directoryPath + " " + fileOrDirectoryName.Name;
+				command = "NLST " + listOption + " " + fileOrDirectoryName.Name;
 			if (fileOrDirectoryName is PathString.PathInfo && fileOrDirectoryName.Kind == PathKind.Current)
-				command = "NLST " + directoryPath;
+				command = "NLST " + listOption;
 
 			SendCommand(command);
 

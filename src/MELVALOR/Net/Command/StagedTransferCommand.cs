@@ -9,25 +9,23 @@ namespace MELVALOR.Net.Command
     {
         private readonly NlstCommand command;
 
-        public StagedTransferCommand(DataCommand dataCommand, string listCommand, bool recursive, FtpPath path, DirectoryListingCache cache, Reporter reporter)
+        public StagedTransferCommand(DataCommand dataCommand, string listOption, bool recursive, FtpPath path, DirectoryListingCache cache, Reporter reporter)
             : base(path, cache, reporter)
         {
 
+            // For a recursive listing the letter R is appended directly to the list option.
+            if (recursive)
+                command = new NlstCommand(dataCommand, listOption + "R", path);
+            else
+                command = new NlstCommand(dataCommand, listOption, path);
+
             // The data command is queued before the listing command, so the data channel is ready
             // before the listing is requested.
-            DataCommand channel = dataCommand;
-
-            // For a recursive listing the letter R is appended directly to the list command text.
-            if (recursive)
-                command = new NlstCommand(channel, listCommand + "R", path);
-            else
-                command = new NlstCommand(channel, listCommand, path);
-
-            AddCommand(channel);
+            AddCommand(dataCommand);
             AddCommand(command);
         }
 
-        protected override string GetCommandText()
+        protected override string GetListingText()
         {
             return command.ListingText;
         }
