@@ -63,7 +63,7 @@ namespace MELVALOR.Net.Command
 					// final reply is awaited.
 					this.connection.Reset(); // 転送準備
 					this.dataCommand.DataChannel.Receive(this.stream); // 内容保存
-					this.SendCommand((string)null); // 最後に来る通知を待ち受け
+					this.SendCommand(null); // 最後に来る通知を待ち受け
 					// Only a closing-data-connection reply after the transfer counts as success;
 					// any other code fails even though data may have been buffered.
 					switch (this.connection.Code)

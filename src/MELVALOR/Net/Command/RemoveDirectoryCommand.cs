@@ -39,9 +39,7 @@ namespace MELVALOR.Net.Command
                 case (FtpReply)257:
                     return true;
                 case FtpReply.FileNotFound:
-                    string s = "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + path.FullPath + " は存在しないか、アクセスできない状態です。";
-                    lastError = new CommandError(
-                        connection, command, s);
+                    lastError = new CommandError(connection, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + path.FullPath + " は存在しないか、アクセスできない状態です。");
                     return false;
                 case FtpReply.NoResponse:
                     lastError = new CommandError(connection, command,

@@ -35,7 +35,7 @@ namespace MELVALOR.Net.Command
 		protected override bool Execute()
 		{
 			// Passing null sends nothing and only waits for a server reply.
-			if (this.SendCommand((string)null))
+			if (this.SendCommand(null))
 			{
 				// サーバー応答とって返す
 				this.responseText = this.connection.Text;
