@@ -258,7 +258,7 @@ namespace MELVALOR.Net.Command {
         private bool isComplete;
         private bool isErrorOrAbort;
         protected CommandError lastError;
-        protected ServerResponse connection;
+        protected ServerResponse response;
         protected Encoding encoding;
         protected SessionOptions session;
 
@@ -295,16 +295,16 @@ namespace MELVALOR.Net.Command {
         private string responseBuffer = string.Empty;
         public FtpCommand() {
             this.Messages = new MessageQueue();
-            this.connection = new ServerResponse();
+            this.response = new ServerResponse();
         }
         /// <summary>
         /// Waits The Response.
         /// </summary>
         /// <returns>False if TimeOut or the stream failed else True.</returns>
         private bool WaitResponse() {
-            this.responseBuffer = this.connection.Append(this.responseBuffer, EOL);
+            this.responseBuffer = this.response.Append(this.responseBuffer, EOL);
             //余分なレスポンスが残っている時
-            if (0 < this.connection.FinalLineCount) {
+            if (0 < this.response.FinalLineCount) {
                 return true;
             }
             int len = 0;
@@ -360,8 +360,8 @@ namespace MELVALOR.Net.Command {
                     // up.
                     while (len != this.responseBuffer.Length) {
                         len = this.responseBuffer.Length;
-                        this.responseBuffer = this.connection.Append(this.responseBuffer, EOL);
-                        if (0 < this.connection.FinalLineCount) {
+                        this.responseBuffer = this.response.Append(this.responseBuffer, EOL);
+                        if (0 < this.response.FinalLineCount) {
                             return true;
                         }
                     }
@@ -527,7 +527,7 @@ namespace MELVALOR.Net.Command {
                         // On the first 550 the walk restarts once from "/" and follows the route
                         // from root; isAbsolute stops a second restart, so a later failure returns
                         // false.
-                        if(this.connection.Code == FtpReply.FileNotFound && isAbsolute != false) {	//pathが絶対パスを指定していて、CWDに失敗したら
+                        if(this.response.Code == FtpReply.FileNotFound && isAbsolute != false) {	//pathが絶対パスを指定していて、CWDに失敗したら
                             isAbsolute = false;
                             queue = new Queue();
 
@@ -547,7 +547,7 @@ namespace MELVALOR.Net.Command {
                     }
                     // Clears the reply state so the next step's code is not read from this step's
                     // reply.
-                    this.connection.Reset();
+                    this.response.Reset();
                 }
                 return true;
             } else {
@@ -576,18 +576,18 @@ namespace MELVALOR.Net.Command {
                 strCWD = "CWD " + dir;
             }
             this.SendCommand(strCWD);
-            switch(this.connection.Code) {	//レスポンスコードによって
+            switch(this.response.Code) {	//レスポンスコードによって
                 case FtpReply.Complete:	//処理完了
                     return true;
                 case FtpReply.ArgumentSyntaxError:	//パラメータが構文エラー、サーバーが存在しないディレクトリを受け取った時の処理
                 case FtpReply.FileNotFound:
-                    this.lastError = new CommandError(this.connection, strCWD, "存在しないディレクトリを参照しようとしました。\r\n" + this.target.DirectoryPath);
+                    this.lastError = new CommandError(this.response, strCWD, "存在しないディレクトリを参照しようとしました。\r\n" + this.target.DirectoryPath);
                     return false;
                 case FtpReply.NoResponse:
-                    this.lastError = new CommandError(this.connection, strCWD, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    this.lastError = new CommandError(this.response, strCWD, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:	//その他エラーへ
-                    this.lastError = new CommandError(this.connection, strCWD);
+                    this.lastError = new CommandError(this.response, strCWD);
                     return false;
             }
         }
@@ -753,18 +753,18 @@ namespace MELVALOR.Net.Command {
                 command = "DELE " + this.target.TargetPath;
             }
             this.SendCommand(command);
-            switch(this.connection.Code) {	//レスポンスコードによって
+            switch(this.response.Code) {	//レスポンスコードによって
                 case FtpReply.ActionCompleted:
                 case FtpReply.Complete:	//処理完了
                     return true;
                 case FtpReply.FileNotFound:
-                    this.lastError = new CommandError(this.connection, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + this.target.TargetPath + " は存在しないか、アクセスできない状態です。");
+                    this.lastError = new CommandError(this.response, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + this.target.TargetPath + " は存在しないか、アクセスできない状態です。");
                     return false;
                 case FtpReply.NoResponse:
-                    this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    this.lastError = new CommandError(this.response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default://その他エラーへ
-                    this.lastError = new CommandError(this.connection, command);
+                    this.lastError = new CommandError(this.response, command);
                     return false;
             }
         }
@@ -1140,13 +1140,13 @@ namespace MELVALOR.Net.Command {
                     }
                     return true;
                 }
-                this.connection.Reset();
+                this.response.Reset();
                 if(!this.Login(command, displayCommand)) {	//ログオンに失敗したら
                     break;	//ループ離脱
                 }
-                reply = this.connection.Text;
+                reply = this.response.Text;
             }
-            this.lastError = new CommandError(this.connection, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+            this.lastError = new CommandError(this.response, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
             return false;
         }
     }
@@ -1180,21 +1180,21 @@ namespace MELVALOR.Net.Command {
                 command = "MDTM " + this.path.FullPath;
             }
             this.SendCommand(command);
-            switch(this.connection.Code) {	//レスポンスコードによって
+            switch(this.response.Code) {	//レスポンスコードによって
                 case FtpReply.FileState:
                     // A 213 reply carries "yyyyMMddHHmmss", e.g. "20240105130700", and may add
                     // fractional seconds, e.g. "20240105130700.250".
-                    string result = this.connection.GetLineText((int)FtpReply.FileState).Trim();
+                    string result = this.response.GetLineText((int)FtpReply.FileState).Trim();
                     string[] formats = new string[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.FFFFFFF" };
                     this.modifiedTime = DateTime.ParseExact(result, formats, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
                     // Only a successful reply is cached; errors are asked again on every call.
                     this.cache.SetPathTime(this.path, this.modifiedTime);	//TimeStampを保存
                     return true;
                 case FtpReply.NoResponse:
-                    this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    this.lastError = new CommandError(this.response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:	//レスポンスがない、エラー
-                    this.lastError = new CommandError(this.connection, command);
+                    this.lastError = new CommandError(this.response, command);
                     return false;
             }
         }

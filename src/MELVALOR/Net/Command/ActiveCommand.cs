@@ -35,7 +35,7 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
 
             FtpReply code;
-            code = connection.Code;
+            code = response.Code;
 
             switch (code)
             {
@@ -43,7 +43,7 @@ namespace MELVALOR.Net.Command
                 // refuses, so the reply text is added to the message.
                 case (FtpReply)500:
                     lastError = new CommandError(
-                        connection, command, "送信コマンドはサーバーに拒否されました。PORTコマンドによってローカルアドレスが通知された可能性があります。" + connection.Text);
+                        response, command, "送信コマンドはサーバーに拒否されました。PORTコマンドによってローカルアドレスが通知された可能性があります。" + response.Text);
                     return false;
                 case FtpReply.ActionCompleted:
                     // 準備完了するまで待つ
@@ -57,13 +57,13 @@ namespace MELVALOR.Net.Command
             if (code == FtpReply.NoResponse)
             {
                 lastError = new CommandError(
-                connection, command,
+                response, command,
                 "サーバーからのレスポンスがありませんでした。\r\n"
                 + "通信はタイムアウトしました。");
                 return false;
             }
 
-            lastError = new CommandError(connection, command);
+            lastError = new CommandError(response, command);
             return false;
         }
 

@@ -36,22 +36,22 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
 
             // 211 and 214 carry the list; any other code is a refusal.
-            switch (connection.Code)
+            switch (response.Code)
             {
                 case (FtpReply)211:
                 case (FtpReply)214:
                     break;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
 
-            string[] lines = connection.GetLineText((int)connection.Code).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = response.GetLineText((int)response.Code).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             ArrayList names = new ArrayList();
             for (int i = 1; i < lines.Length - 1; i++)
             {

@@ -68,22 +68,22 @@ namespace MELVALOR.Net.Command
 
             SendCommand(command);
 
-            FtpReply code = connection.Code;
+            FtpReply code = response.Code;
             // Only 125 and 150 mean the server has opened the transfer; every other code ends the
             // command before any data is read.
             switch (code)
             {
                 case FtpReply.FileNotFound:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "ファイルの読み出しに失敗しました。\r\n" + path.FullPath);
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
                 case FtpReply.DataConnectionAlreadyOpen:
                 case FtpReply.FileStatusOkay:
@@ -91,7 +91,7 @@ namespace MELVALOR.Net.Command
             }
 
             // 受信開始
-            connection.Reset();
+            response.Reset();
             if (!dataCommand.DataChannel.Receive(stream))
             {
                 lastError = new CommandError(FtpReply.NoResponse,
@@ -103,23 +103,23 @@ namespace MELVALOR.Net.Command
             // Sending null sends nothing and only waits for the server's reply that follows the
             // transfer.
             base.SendCommand(null);
-            code = connection.Code;
+            code = response.Code;
             switch (code)
             {
                 case FtpReply.TransferComplete:
                     return true;
                 case (FtpReply)426:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "コネクションが閉じられ、データ転送を中止しました。\r\n"
                         + path.FullPath);
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
         }

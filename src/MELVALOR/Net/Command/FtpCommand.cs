@@ -86,7 +86,7 @@ namespace MELVALOR.Net.Command {
             if(sent && this.WaitResponse()) {
                 return true;
             }
-            this.connection = new ServerResponse(this.connection, FtpReply.NoResponse);
+            this.response = new ServerResponse(this.response, FtpReply.NoResponse);
             return false;
         }
     }

@@ -52,7 +52,7 @@ namespace MELVALOR.Net.Command
 			// The reply code to LIST decides whether a data transfer follows.
 			this.SendCommand(command); // ディレクトリ欲しい
 
-			switch (this.connection.Code)
+			switch (this.response.Code)
 			{
 				// 開かれた
 				case FtpReply.DataConnectionAlreadyOpen:
@@ -61,12 +61,12 @@ namespace MELVALOR.Net.Command
 					// Both "already open" and "opening" replies lead to the same transfer: the
 					// data connection is readied, its content is copied into the buffer, then the
 					// final reply is awaited.
-					this.connection.Reset(); // 転送準備
+					this.response.Reset(); // 転送準備
 					this.dataCommand.DataChannel.Receive(this.stream); // 内容保存
 					this.SendCommand(null); // 最後に来る通知を待ち受け
 					// Only a closing-data-connection reply after the transfer counts as success;
 					// any other code fails even though data may have been buffered.
-					switch (this.connection.Code)
+					switch (this.response.Code)
 					{
 						// 全データ送り終わった
 						case FtpReply.TransferComplete:
@@ -78,14 +78,14 @@ namespace MELVALOR.Net.Command
 						// タイムアウト
 						case FtpReply.Timeout:
 						{
-							this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+							this.lastError = new CommandError(this.response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 							return false;
 						}
 
 						// 送れてない
 						default:
 						{
-							this.lastError = new CommandError(this.connection, command);
+							this.lastError = new CommandError(this.response, command);
 							return false;
 						}
 					}
@@ -94,14 +94,14 @@ namespace MELVALOR.Net.Command
 				case FtpReply.Timeout:
 				{
 					// A timeout on the first reply fails before any data connection is used.
-					this.lastError = new CommandError(this.connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+					this.lastError = new CommandError(this.response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 					return false;
 				}
 
 				// 送れてない
 				default:
 				{
-					this.lastError = new CommandError(this.connection, command);
+					this.lastError = new CommandError(this.response, command);
 					return false;
 				}
 			}

@@ -35,11 +35,11 @@ namespace MELVALOR.Net.Command
                 haveNext = logon.Exit(responseText, out command);
                 if (SendCommand(command))
                 {
-                    responseText = connection.Text;
+                    responseText = response.Text;
                 }
                 else
                 {
-                    lastError = new CommandError(connection, string.Empty,
+                    lastError = new CommandError(response, string.Empty,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;

@@ -32,22 +32,22 @@ namespace MELVALOR.Net.Command
 
             // 250 and 257 both count as success; 10001 is the code used here for a missing server
             // reply, and any other code keeps the generic error.
-            switch (connection.Code)
+            switch (response.Code)
             {
                 case FtpReply.Complete:
                 case (FtpReply)257:
                     return true;
                 case FtpReply.FileNotFound:
-                    lastError = new CommandError(connection, command, "存在しないディレクトリを参照しようとしました。\r\n" + path.FullPath);
+                    lastError = new CommandError(response, command, "存在しないディレクトリを参照しようとしました。\r\n" + path.FullPath);
                     return false;
                 case (FtpReply)521:
-                    lastError = new CommandError(connection, command, "ディレクトリを作成できません。ディレクトリはすでに存在します。\r\n" + path.FullPath);
+                    lastError = new CommandError(response, command, "ディレクトリを作成できません。ディレクトリはすでに存在します。\r\n" + path.FullPath);
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+                    lastError = new CommandError(response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
         }

@@ -45,14 +45,14 @@ namespace MELVALOR.Net.Command
 
 			//150 データコネクション使用確立前に125レスポンス
 
-			switch (connection.Code)
+			switch (response.Code)
 			{
 				// Both 125 and 150 mean the transfer is starting, so they share the receive path.
 				case FtpReply.DataConnectionAlreadyOpen:
 				case FtpReply.FileStatusOkay:
 
 					// Clears the opening reply, so the closing reply after the data is read on its own.
-					connection.Reset();
+					response.Reset();
 
 					//ダウンロード開始。
 					if (!dataCommand.DataChannel.Receive(stream))
@@ -67,17 +67,17 @@ namespace MELVALOR.Net.Command
 
 					//226 正常に一覧の転送が終了した。
 
-					switch (connection.Code)
+					switch (response.Code)
 					{
 						case FtpReply.TransferComplete:
 							return true;
 
 						case FtpReply.Timeout:
-							lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+							lastError = new Net.CommandError(response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 							return false;
 
 						default:
-							lastError = new Net.CommandError(connection, command);
+							lastError = new Net.CommandError(response, command);
 							return false;
 					}
 			}
@@ -90,13 +90,13 @@ namespace MELVALOR.Net.Command
 
 //			450 ファイル操作は完了しなかった。
 
-			if (connection.Code == FtpReply.Timeout)
+			if (response.Code == FtpReply.Timeout)
 			{
-				lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+				lastError = new Net.CommandError(response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 				return false;
 			}
 
-			lastError = new Net.CommandError(connection, command);
+			lastError = new Net.CommandError(response, command);
 
 			return false;
 		}

@@ -26,7 +26,7 @@ namespace MELVALOR.Net.Command
 
             string reply;
             FtpReply code;
-            code = connection.Code;
+            code = response.Code;
 
             // Only 227 carries the address to connect to; 10001 gets the timeout message and every
             // other code the generic error.
@@ -34,17 +34,17 @@ namespace MELVALOR.Net.Command
             {
                 if (code != FtpReply.NoResponse)
                 {
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
                 }
 
-                lastError = new CommandError(connection, command,
+                lastError = new CommandError(response, command,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");
                 return false;
             }
 
-            reply = connection.Text;
+            reply = response.Text;
             // The result of parsing is not checked, so a 227 reply without the address pattern
             // leaves the previous end point in the settings.
             settings.ParsePassiveReply(reply);

@@ -39,18 +39,18 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
 
             FtpReply code;
-            code = connection.Code;
+            code = response.Code;
 
             if (code != FtpReply.ActionCompleted)
             {
                 if (code == FtpReply.NoResponse) {
-                	lastError = new CommandError(connection, command,
+                	lastError = new CommandError(response, command,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");
         			return false;
                 }
                 
-                lastError = new CommandError(connection, command);
+                lastError = new CommandError(response, command);
                 return false;
             }
             

@@ -33,21 +33,21 @@ namespace MELVALOR.Net.Command
 
             // 250 and 257 count as success; 550 means the target is missing or cannot be accessed,
             // and 10001 means no reply arrived.
-            switch (connection.Code)
+            switch (response.Code)
             {
                 case FtpReply.Complete:
                 case (FtpReply)257:
                     return true;
                 case FtpReply.FileNotFound:
-                    lastError = new CommandError(connection, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + path.FullPath + " は存在しないか、アクセスできない状態です。");
+                    lastError = new CommandError(response, command, "ファイル又は、フォルダの削除に失敗しました。\r\nファイル又は、フォルダ " + path.FullPath + " は存在しないか、アクセスできない状態です。");
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
         }

@@ -23,7 +23,7 @@ namespace MELVALOR.Net.Command
         {
             if (!Send("RNFR " + source.FullPath, (FtpReply)350))
                 return false;
-            connection.Reset();
+            response.Reset();
             return Send("RNTO " + destination.FullPath, FtpReply.Complete);
         }
 
@@ -33,16 +33,16 @@ namespace MELVALOR.Net.Command
         private bool Send(string command, FtpReply expected)
         {
             SendCommand(command);
-            if (connection.Code == expected)
+            if (response.Code == expected)
                 return true;
-            if (connection.Code == FtpReply.NoResponse)
+            if (response.Code == FtpReply.NoResponse)
             {
-                lastError = new CommandError(connection, command,
+                lastError = new CommandError(response, command,
                     "サーバーからのレスポンスがありませんでした。\r\n"
                     + "通信はタイムアウトしました。");
                 return false;
             }
-            lastError = new CommandError(connection, command);
+            lastError = new CommandError(response, command);
             return false;
         }
     }

@@ -38,7 +38,7 @@ namespace MELVALOR.Net.Command
 			if (this.SendCommand(null))
 			{
 				// サーバー応答とって返す
-				this.responseText = this.connection.Text;
+				this.responseText = this.response.Text;
 				// A received reply with null text still counts as failure.
 				return (this.responseText != null);
 			}
@@ -46,7 +46,7 @@ namespace MELVALOR.Net.Command
 			{
 				// No reply within the wait is reported as a timeout; the command text is empty
 				// because nothing was sent.
-				this.lastError = new CommandError(this.connection, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+				this.lastError = new CommandError(this.response, string.Empty, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 				return false;
 			}			
 		}

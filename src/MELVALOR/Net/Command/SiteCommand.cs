@@ -24,18 +24,18 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
 
             // 200 and 250 both count as success; any other code is stored as an error.
-            switch (connection.Code)
+            switch (response.Code)
             {
                 case FtpReply.ActionCompleted:
                 case FtpReply.Complete:
                     return true;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
         }

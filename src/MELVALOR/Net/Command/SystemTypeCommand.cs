@@ -20,19 +20,19 @@ namespace MELVALOR.Net.Command
 
 			//215 システム名 システム名は、IANA のアサインド・ナンバーズで名前が定められているシステムの1つ ("type L8" が妥当な回答であることに注意)
 
-			if (connection.Code != FtpReply.SystemName)
+			if (response.Code != FtpReply.SystemName)
 			{
-				if (connection.Code == FtpReply.Timeout)
+				if (response.Code == FtpReply.Timeout)
 				{
-					lastError = new Net.CommandError(connection, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
+					lastError = new Net.CommandError(response, command, "サーバーからのレスポンスがありませんでした。\r\n通信はタイムアウトしました。");
 					return false;
 				}
-				lastError = new Net.CommandError(connection, command);
+				lastError = new Net.CommandError(response, command);
 				return false;
 			}
 
 			// Only a 215 reply gets here; its text is trimmed and kept as the system type.
-			systemType = connection.GetLineText((int)FtpReply.SystemName).Trim();
+			systemType = response.GetLineText((int)FtpReply.SystemName).Trim();
 
 			return true;
 		}

@@ -34,18 +34,18 @@ namespace MELVALOR.Net.Command
             SendCommand(command);
 
             // Only 200 is treated as success.
-            switch (connection.Code)
+            switch (response.Code)
             {
                 case FtpReply.ActionCompleted:
                     // コマンドOK。
                     break;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
             return true;

@@ -72,23 +72,23 @@ namespace MELVALOR.Net.Command
 
             SendCommand(command);
 
-            FtpReply code = connection.Code;
+            FtpReply code = response.Code;
             // Only 125 and 150 mean the server is ready to receive; 550 and 553 report a write
             // failure.
             switch (code)
             {
                 case FtpReply.FileNotFound:
                 case (FtpReply)553:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "ファイルの書込みに失敗しました。\r\n" + path.FullPath);
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
                 case FtpReply.DataConnectionAlreadyOpen:
                 case FtpReply.FileStatusOkay:
@@ -96,7 +96,7 @@ namespace MELVALOR.Net.Command
             }
 
             // 送信開始
-            connection.Reset();
+            response.Reset();
             if (!dataCommand.DataChannel.Send(stream))
             {
                 lastError = new CommandError(FtpReply.NoResponse,
@@ -108,23 +108,23 @@ namespace MELVALOR.Net.Command
             // Sending null sends nothing and only waits for the reply that follows the transfer.
             base.SendCommand(null);
 
-            code = connection.Code;
+            code = response.Code;
             switch (code)
             {
                 case FtpReply.TransferComplete:
                     return true;
                 case (FtpReply)426:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "コネクションが閉じられ、データ転送を中止しました。\r\n"
                         + path.FullPath);
                     return false;
                 case FtpReply.NoResponse:
-                    lastError = new CommandError(connection, command,
+                    lastError = new CommandError(response, command,
                         "サーバーからのレスポンスがありませんでした。\r\n"
                         + "通信はタイムアウトしました。");
                     return false;
                 default:
-                    lastError = new CommandError(connection, command);
+                    lastError = new CommandError(response, command);
                     return false;
             }
         }
