@@ -74,14 +74,7 @@ namespace MELVALOR.Net.DataConnection
                 if (bytes == 0)
                     break;
                 destination.Write(data, 0, bytes);
-
-                pendingBytes += bytes;
-                if (nextNotify < DateTime.Now)
-                {
-                    RaiseProgress(new DataEventArgs(pendingBytes));
-                    pendingBytes = 0;
-                    nextNotify = DateTime.Now.AddMilliseconds(100);
-                }
+                AddProgress(bytes, ref pendingBytes, ref nextNotify);
             }
             if (pendingBytes != 0)
                 RaiseProgress(new DataEventArgs(pendingBytes));

@@ -85,6 +85,22 @@ namespace MELVALOR.Net.DataConnection
             }
         }
 
+        /// <summary>
+        /// 転送量を加算し、前の通知から100ミリ秒が過ぎていれば、まとめて通知します。
+        /// </summary>
+        private void AddProgress(int bytes, ref int pendingBytes, ref DateTime nextNotify)
+        {
+            pendingBytes += bytes;
+
+            // 通知イベントを発火
+            if (nextNotify < DateTime.Now)
+            {
+                RaiseProgress(new DataEventArgs(pendingBytes));
+                pendingBytes = 0;
+                nextNotify = DateTime.Now.AddMilliseconds(100);
+            }
+        }
+
         public bool IsConnected
         {
             get { return connected; }
@@ -155,15 +171,7 @@ namespace MELVALOR.Net.DataConnection
                     }
 
                     // 通知用に転送量を加算
-                    pendingBytes += bytes;
-
-                    // 通知イベントを発火
-                    if (nextNotify < DateTime.Now)
-                    {
-                        RaiseProgress(new DataEventArgs(pendingBytes));
-                        pendingBytes = 0;
-                        nextNotify = DateTime.Now.AddMilliseconds(100);
-                    }
+                    AddProgress(bytes, ref pendingBytes, ref nextNotify);
                 }
                 // 終了したときにデータがあった場合は最後に通知します
                 if (pendingBytes != 0)
