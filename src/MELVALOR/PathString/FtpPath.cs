@@ -36,20 +36,19 @@ namespace MELVALOR.PathString {
     /// ディレクトリのパス
     /// </summary>
     internal class PathInfo : FtpPath {
-        private const string SEPARATOR = "/";
         private readonly string path;
         /// <summary>
         /// ルートディレクトリ
         /// </summary>
-        public PathInfo() : this(SEPARATOR) {
+        public PathInfo() : this(MELVALOR.IO.Path.DirectorySeparatorChar.ToString()) {
         }
         public PathInfo(string path) : base(path) {
-            this.path = (path.Length == 0 || path.EndsWith(SEPARATOR)) ? path : path + SEPARATOR;
+            this.path = (path.Length == 0 || path.EndsWith(MELVALOR.IO.Path.DirectorySeparatorChar)) ? path : path + MELVALOR.IO.Path.DirectorySeparatorChar;
         }
         /// <summary>
         /// parentの下のディレクトリname。nameが'/'で始まれば、そのパスです
         /// </summary>
-        public PathInfo(PathInfo parent, string name) : this(name.StartsWith(SEPARATOR) ? name : parent.DirectoryPath + name) {
+        public PathInfo(PathInfo parent, string name) : this(name.StartsWith(MELVALOR.IO.Path.DirectorySeparatorChar) ? name : parent.DirectoryPath + name) {
         }
         public string DirectoryPath {
             get { return this.path; }
