@@ -151,20 +151,11 @@ namespace MELVALOR.Tests
             Assert.True(missing.IsAborted);
         }
 
-        /// <summary>
-        /// Reads the given reply and drops what is written.
-        /// </summary>
-        class ReplyStream : MemoryStream
-        {
-            public ReplyStream(string reply) : base(System.Text.Encoding.ASCII.GetBytes(reply)) { }
-            public override void Write(byte[] buffer, int offset, int count) { }
-        }
-
         [Fact]
         public void ModificationTimeAcceptsFractionalSeconds()
         {
             ModificationTimeCommand command = new ModificationTimeCommand(new PathWithFilter("/f.txt"), TimeSpan.Zero, new DirectoryListingCache());
-            command.Run(new ReplyStream("213 20240105130700.250\r\n"), System.Text.Encoding.ASCII, new SessionOptions(), 1);
+            TestServer.RunOnReplies(command, "213 20240105130700.250\r\n");
             Assert.False(command.IsAborted);
             Assert.Equal(new DateTime(2024, 1, 5, 13, 7, 0, 250), command.ModifiedTime);
         }

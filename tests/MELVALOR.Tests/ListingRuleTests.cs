@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Text;
 using MELVALOR.IO;
 using MELVALOR.Net;
 using MELVALOR.Net.Command;
@@ -108,9 +106,8 @@ namespace MELVALOR.Tests
 
         static CommandListQuery Query(string replies)
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             CommandListQuery query = new CommandListQuery();
-            query.Run(new ScriptedStream(replies), Encoding.ASCII, new SessionOptions(), 1);
+            TestServer.RunOnReplies(query, replies);
             return query;
         }
 
@@ -131,20 +128,6 @@ namespace MELVALOR.Tests
             CommandListQuery silent = Query("");
             Assert.True(silent.IsAborted);
             Assert.Equal(FtpReply.NoResponse, silent.LastError.Code);
-        }
-
-        /// <summary>
-        /// A control connection whose server answers with the given replies.
-        /// </summary>
-        class ScriptedStream : MemoryStream
-        {
-            public ScriptedStream(string replies) : base(Encoding.ASCII.GetBytes(replies))
-            {
-            }
-
-            public override void Write(byte[] buffer, int offset, int count)
-            {
-            }
         }
     }
 }

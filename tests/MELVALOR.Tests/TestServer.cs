@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using MELVALOR.Log;
 using MELVALOR.Net;
 using MELVALOR.Net.Command;
@@ -76,6 +77,22 @@ namespace MELVALOR.Tests
             return command.Messages.Drain()
                 .Where(m => m.Kind == MessageQueue.QueuedMessage.MessageKind.Send)
                 .Select(m => m.Args.Text).ToArray();
+        }
+
+        /// <summary>
+        /// Runs the command on a control stream that reads the given replies and drops what is
+        /// written.
+        /// </summary>
+        public static void RunOnReplies(FtpCommand command, string replies)
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            command.Run(new ReplyStream(replies), Encoding.ASCII, new SessionOptions(), 1);
+        }
+
+        class ReplyStream : MemoryStream
+        {
+            public ReplyStream(string replies) : base(Encoding.ASCII.GetBytes(replies)) { }
+            public override void Write(byte[] buffer, int offset, int count) { }
         }
 
         static MessageQueue.QueuedMessage[] Drain(this MessageQueue queue)
